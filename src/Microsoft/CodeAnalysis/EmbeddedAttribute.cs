@@ -1,0 +1,10 @@
+/*
+ * Declares an empty, sealed, internal attribute type called EmbeddedAttribute that carries no
+ * data.
+ */
+namespace Microsoft.CodeAnalysis
+{
+	internal sealed class EmbeddedAttribute : System.Attribute
+	{
+	}
+}
