@@ -60,7 +60,7 @@ namespace OutfitSlots
             {
                 Slots.Active = false;
                 // This removes any patches applied before the failure.
-                _harmony.UnpatchSelf();
+                _harmony.UnpatchAll(_harmony.Id);
                 Log.LogError("Outfit Slots couldn't hook into the game (has it been updated?), so it's off: " + e);
             }
 
