@@ -21,21 +21,7 @@ public abstract class MonoSingleton<T> : MonoBehaviour where T : MonoBehaviour
 }
 
 /// <summary>The same for the game's networked singletons.</summary>
-public abstract class NetworkSingleton<T> : MonoBehaviour where T : MonoBehaviour
-{
-    private static T _instance;
-
-    public static T I
-    {
-        get
-        {
-            if (_instance == null) _instance = FindObjectOfType<T>();
-            return _instance;
-        }
-    }
-
-    protected virtual void Awake() { _instance = this as T; }
-}
+public abstract class NetworkSingleton<T> : MonoSingleton<T> where T : MonoBehaviour { }
 
 /// <summary>Game-wide tasks; IsWriting is true while the player types in the chat.</summary>
 public class TaskManager : MonoSingleton<TaskManager>

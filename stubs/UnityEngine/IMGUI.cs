@@ -2,6 +2,7 @@
 // immediate-mode GUI (GUI, styles, contents, textures), recording every draw with its screen rect.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -175,7 +176,13 @@ namespace UnityEngine
             return true;
         }
 
-        public static void DrawTexture(Rect position, Texture image) { if (image != null) IMGUI.Record("texture", position, null, out _); }
+        /// <summary>Recorded with "grey" after it when every visible pixel of the picture is grey.</summary>
+        public static void DrawTexture(Rect position, Texture image)
+        {
+            if (image == null || !IMGUI.Record("texture", position, null, out _)) return;
+            if (image is Texture2D picture && picture.GetPixels().All(c => c.a <= 0f || c.r == c.g && c.g == c.b))
+                IMGUI.lines[IMGUI.lines.Count - 1] += " grey";
+        }
 
         public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect) =>
             BeginScrollView(position, scrollPosition, viewRect, false, false);

@@ -1,10 +1,11 @@
 /*
  * The shared row of mod icons at the bottom-right of the world scene. Each mod calls Draw from its
  * OnGUI every frame; Draw makes sure the one bar host exists, records the icon as plain values on
- * the AppDomain and hands back the click the bar saw on it. Only the registered host draws: the
- * icons recorded in the last two frames, in ascending order from the right, a tooltip over the
- * hovered one, and a ClickBlocker over the bar. Patch adds the bar's own postfix to the game's
- * input, under its own Harmony id, so a click on an icon never reaches the world.
+ * the AppDomain and hands back a left or right press on it, hit-tested against where the host last
+ * drew it. Only the registered host draws: the icons recorded in the last two frames, in ascending
+ * order from the right, a tooltip over the hovered one, and a ClickBlocker over the bar. Patch adds
+ * the bar's own postfix to the game's input, under its own Harmony id, so a click on an icon never
+ * reaches the world.
  */
 using System;
 using System.Collections;
@@ -25,7 +26,8 @@ internal static class IconBar
 
     public const string HostKey = "PeldaDex.IconBar.Host";
     public const string IconsKey = "PeldaDex.IconBar.Icons";
-    public const string ClicksKey = "PeldaDex.IconBar.Clicks";
+    /// <summary>Each icon's screen rectangle and the frame it was drawn on: x, y, width, height, frame.</summary>
+    public const string RectsKey = "PeldaDex.IconBar.Rects";
     /// <summary>The bar's screen rectangle and the frame it was drawn on: x, y, width, height, frame.</summary>
     public const string AreaKey = "PeldaDex.IconBar.Area";
     private const string HarmonyId = "PeldaDex.Shared.IconBar";
@@ -44,7 +46,7 @@ internal static class IconBar
     private static GUIStyle? _boxStyle, _panelStyle, _tipStyle;
 
     /// <summary>
-    /// Records the icon for this frame and returns the click the bar saw on it since the last call.
+    /// Records the icon for this frame and returns the click on it in this GUI event, if any.
     /// </summary>
     public static Click Draw(string id, int order, string[] pixels, State state, string title, KeyCode key, string? hint)
     {
@@ -56,10 +58,13 @@ internal static class IconBar
             host.AddComponent<IconBarHost>();
         }
         Table(IconsKey)[id] = new object?[] { order, pixels, (int)state, title, key.ToString(), hint, Time.frameCount };
-        var clicks = Table(ClicksKey);
-        var click = clicks[id] is int seen ? (Click)seen : Click.None;
-        clicks.Remove(id);
-        return click;
+        // The press is hit-tested here, against where the host last drew this icon, so the
+        // caller's next Update sees it whichever OnGUI (this mod's or the host's) runs first.
+        var current = Event.current;
+        if (current == null || current.type != EventType.MouseDown || (current.button != 0 && current.button != 1)) return Click.None;
+        if (!(Table(RectsKey)[id] is float[] at) || Time.frameCount - (int)at[4] > 2) return Click.None;
+        if (!ClickBlocker.MouseIn(new Rect(at[0], at[1], at[2], at[3]))) return Click.None;
+        return current.button == 0 ? Click.Left : Click.Right;
     }
 
     /// <summary>Draws the bar; only the registered host does.</summary>
@@ -84,7 +89,6 @@ internal static class IconBar
             if (_boxStyle == null) MakeStyles();
             var mouse = Input.mousePosition;
             var pointer = new Vector2(mouse.x, Screen.height - mouse.y) / uiScale;
-            var current = Event.current;
             float width = Screen.width / uiScale;
             float top = PanelStack.VirtualHeight - Margin - Box;
             float right = width - Margin;
@@ -97,12 +101,12 @@ internal static class IconBar
                 var state = (State)(int)icon[StateIndex];
                 var rect = new Rect(right - Box, top, Box, Box);
                 right -= Box + Gap;
+                // Where this icon is on the screen, for Draw's hit test.
+                Table(RectsKey)[id] = new float[] { rect.x * uiScale, rect.y * uiScale, Box * uiScale, Box * uiScale, Time.frameCount };
                 if (rect.Contains(pointer))
                 {
                     tip = icon[TitleIndex] + " (" + icon[KeyIndex] + ")" + (icon[HintIndex] is string hint ? "\n" + hint : "");
                     tipUnder = rect;
-                    if (current != null && current.type == EventType.MouseDown && (current.button == 0 || current.button == 1))
-                        Table(ClicksKey)[id] = (int)(current.button == 0 ? Click.Left : Click.Right);
                 }
                 GUI.Box(rect, GUIContent.none, state == State.Panel ? _panelStyle : _boxStyle);
                 GUI.DrawTexture(new Rect(rect.x + (Box - Picture) / 2f, rect.y + (Box - Picture) / 2f, Picture, Picture),
