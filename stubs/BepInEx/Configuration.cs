@@ -34,18 +34,16 @@ namespace BepInEx.Configuration
         public override string ToString() => Section + "." + Key;
     }
 
-    /// <summary>A setting's description, the values it accepts and free tags.</summary>
+    /// <summary>A setting's description and the values it accepts.</summary>
     public class ConfigDescription
     {
         public string Description { get; }
         public AcceptableValueBase AcceptableValues { get; }
-        public object[] Tags { get; }
 
-        public ConfigDescription(string description, AcceptableValueBase acceptableValues = null, params object[] tags)
+        public ConfigDescription(string description, AcceptableValueBase acceptableValues = null)
         {
             Description = description ?? "";
             AcceptableValues = acceptableValues;
-            Tags = tags ?? new object[0];
         }
     }
 
@@ -56,7 +54,6 @@ namespace BepInEx.Configuration
         protected AcceptableValueBase(Type valueType) { ValueType = valueType; }
 
         public abstract object Clamp(object value);
-        public abstract bool IsValid(object value);
         /// <summary>The comment line written above the setting.</summary>
         public abstract string ToDescriptionString();
     }
@@ -81,8 +78,6 @@ namespace BepInEx.Configuration
             if (MaxValue.CompareTo(value) < 0) return MaxValue;
             return value;
         }
-
-        public override bool IsValid(object value) => MinValue.CompareTo(value) <= 0 && MaxValue.CompareTo(value) >= 0;
 
         public override string ToDescriptionString() => "# Acceptable value range: From " +
             ConfigFile.Serialize(MinValue, typeof(T)) + " to " + ConfigFile.Serialize(MaxValue, typeof(T));
@@ -284,15 +279,12 @@ namespace BepInEx.Configuration
         }
 
         private static bool IsSupported(Type type) =>
-            type.IsEnum || type == typeof(string) || type == typeof(bool) || type == typeof(int) || type == typeof(long) ||
-            type == typeof(float) || type == typeof(double);
+            type.IsEnum || type == typeof(string) || type == typeof(bool) || type == typeof(int);
 
         internal static string Serialize(object value, Type type)
         {
             if (type == typeof(string)) return Escape((string)value ?? "");
             if (type == typeof(bool)) return (bool)value ? "true" : "false";
-            if (type == typeof(float)) return ((float)value).ToString("R", CultureInfo.InvariantCulture);
-            if (type == typeof(double)) return ((double)value).ToString("R", CultureInfo.InvariantCulture);
             return Convert.ToString(value, CultureInfo.InvariantCulture);
         }
 

@@ -7,7 +7,6 @@ namespace BepInEx
     /// <summary>Where the game and the loader's folders are.</summary>
     public static class Paths
     {
-        public static string GameRootPath { get; private set; }
         public static string BepInExRootPath { get; private set; }
         public static string ConfigPath { get; private set; }
         public static string PluginPath { get; private set; }
@@ -27,7 +26,6 @@ namespace BepInEx
 
         private static void SetFolders(string root)
         {
-            GameRootPath = root;
             BepInExRootPath = Path.Combine(root, "BepInEx");
             ConfigPath = Path.Combine(BepInExRootPath, "config");
             PluginPath = Path.Combine(BepInExRootPath, "plugins");

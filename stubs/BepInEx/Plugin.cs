@@ -49,7 +49,6 @@ namespace BepInEx
     {
         public BepInPlugin Metadata { get; internal set; }
         public BaseUnityPlugin Instance { get; internal set; }
-        public string Location { get; internal set; }
         public IEnumerable<BepInDependency> Dependencies { get; internal set; } = new BepInDependency[0];
 
         internal Type Type;
@@ -61,7 +60,6 @@ namespace BepInEx
             return new PluginInfo
             {
                 Metadata = metadata,
-                Location = type.Assembly.Location,
                 Dependencies = type.GetCustomAttributes(typeof(BepInDependency), true).Cast<BepInDependency>().ToArray(),
                 Type = type,
             };
@@ -70,10 +68,9 @@ namespace BepInEx
         public override string ToString() => Metadata.Name + " " + Metadata.Version;
     }
 
-    /// <summary>Base class of every plug-in: gives it its PluginInfo, a log source and its config file.</summary>
+    /// <summary>Base class of every plug-in: gives it a log source and its config file.</summary>
     public abstract class BaseUnityPlugin : MonoBehaviour
     {
-        public PluginInfo Info { get; }
         public ConfigFile Config { get; }
         protected ManualLogSource Logger { get; }
 
@@ -87,7 +84,6 @@ namespace BepInEx
             if (!Chainloader.PluginInfos.TryGetValue(metadata.GUID, out var info) || info.Type != type)
                 info = PluginInfo.For(type);
             info.Instance = this;
-            Info = info;
             Logger = new ManualLogSource(metadata.Name);
             Config = new ConfigFile(Path.Combine(Paths.ConfigPath, metadata.GUID + ".cfg"), true, metadata);
         }

@@ -13,14 +13,11 @@ namespace UnityEngine
     [Flags]
     public enum HideFlags
     {
-        None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8,
+        HideInHierarchy = 1, DontSaveInEditor = 4, NotEditable = 8,
         DontSaveInBuild = 16, DontUnloadUnusedAsset = 32,
         DontSave = DontSaveInEditor | DontSaveInBuild | DontUnloadUnusedAsset,
         HideAndDontSave = HideInHierarchy | NotEditable | DontSave,
     }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class SerializeField : Attribute { }
 
     /// <summary>Base of everything the engine owns; compares equal to null once destroyed.</summary>
     public class Object
@@ -32,7 +29,6 @@ namespace UnityEngine
 
         public virtual string name { get => objectName; set => objectName = value ?? ""; }
         public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() => id;
         public override string ToString() => destroyed ? "null" : $"{name} ({GetType().FullName})";
         public override bool Equals(object other) => other is Object o ? this == o : other is null && destroyed;
         public override int GetHashCode() => id;
@@ -40,7 +36,6 @@ namespace UnityEngine
         static bool Dead(Object o) => o is null || o.destroyed;
         public static bool operator ==(Object a, Object b) => Dead(a) || Dead(b) ? Dead(a) && Dead(b) : ReferenceEquals(a, b);
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public static implicit operator bool(Object o) => !Dead(o);
 
         /// <summary>Destroyed at the end of the frame.</summary>
         public static void Destroy(Object obj)
@@ -61,19 +56,13 @@ namespace UnityEngine
 
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
         public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
-        public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
         public static Object[] FindObjectsOfType(Type type) =>
             Engine.AllGameObjects().Where(g => g.activeInHierarchy)
                 .SelectMany(g => type.IsInstanceOfType(g) ? new Object[] { g } : g.components.Where(c => !c.destroyed && type.IsInstanceOfType(c)).ToArray())
                 .ToArray();
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, true);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Clone(original, parent, false);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
             (T)Cloner.Clone(original, parent, worldPositionStays);
-        public static Object Instantiate(Object original) => Cloner.Clone(original, null, true);
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) =>
-            Cloner.Clone(original, parent, instantiateInWorldSpace);
     }
 
     public sealed class GameObject : Object
@@ -82,7 +71,6 @@ namespace UnityEngine
         internal bool active = true, keptOnLoad;
         Transform tr;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name)
         {
             this.name = name;
@@ -96,7 +84,6 @@ namespace UnityEngine
         }
 
         public Transform transform => tr;
-        public GameObject gameObject => this;
         public int layer { get; set; }
         public bool activeSelf => active;
         public bool activeInHierarchy => active && (tr.parentT is null || tr.parentT.gameObject.activeInHierarchy);
@@ -139,8 +126,6 @@ namespace UnityEngine
             siblings[siblings.IndexOf(old)] = n;
             n.parentT = old.parentT;
             foreach (var child in old.children) { child.parentT = n; n.children.Add(child); }
-            n.localScale = old.localScale;
-            n.localRotation = old.localRotation;
             components[0] = n;
             tr = n;
             n.localPosition = old.localPosition;
@@ -150,9 +135,7 @@ namespace UnityEngine
         public T GetComponent<T>() => GetComponent(typeof(T)) is T c ? c : default;
         public Component GetComponent(Type type) => components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
         public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
-        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
-        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) =>
             Engine.Walk(tr).Where(g => includeInactive || g.activeInHierarchy).SelectMany(g => g.GetComponents<T>()).ToArray();
         public T GetComponentInParent<T>()
@@ -160,20 +143,6 @@ namespace UnityEngine
             for (var t = tr; t != null; t = t.parentT)
                 if (t.gameObject.GetComponent<T>() is T c && c != null) return c;
             return default;
-        }
-
-        /// <summary>The first active object with this name, or at this path of names ("a/b", "/root/b").</summary>
-        public static GameObject Find(string name)
-        {
-            foreach (var g in Engine.AllGameObjects())
-            {
-                if (!g.activeInHierarchy) continue;
-                var path = g.name;
-                for (var t = g.transform.parentT; t is object; t = t.parentT) path = t.name + "/" + path;
-                if (!name.Contains("/") ? g.name == name
-                    : name.StartsWith("/") ? path == name.Substring(1) : path == name || path.EndsWith("/" + name)) return g;
-            }
-            return null;
         }
 
         internal override void DestroyNow()
@@ -204,12 +173,8 @@ namespace UnityEngine
         internal virtual bool WantsRect => false;
 
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type type) => go.GetComponent(type);
         public T[] GetComponents<T>() => go.GetComponents<T>();
-        public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => go.GetComponentInChildren<T>(includeInactive);
-        public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>(false);
-        public T[] GetComponentsInChildren<T>(bool includeInactive) => go.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
 
         internal override void DestroyNow()
@@ -250,9 +215,6 @@ namespace UnityEngine
         internal readonly List<Transform> children = new List<Transform>();
         Vector3 local;
 
-        public Vector3 localScale { get; set; } = Vector3.one;
-        public Quaternion localRotation { get; set; } = Quaternion.identity;
-        public Quaternion rotation { get => Quaternion.identity; set { } }
         public virtual Vector3 localPosition { get => local; set => local = value; }
         /// <summary>World position; scales are 1 and rotations identity, so it is the sum of local positions.</summary>
         public Vector3 position
@@ -262,7 +224,6 @@ namespace UnityEngine
         }
 
         public Transform parent { get => parentT; set => SetParent(value, true); }
-        public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (p is object && p.IsChildOf(this)) return;
@@ -277,7 +238,6 @@ namespace UnityEngine
 
         public Transform root { get { var t = this; while (t.parentT is object) t = t.parentT; return t; } }
         public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
         public bool IsChildOf(Transform p)
         {
             for (var t = this; t is object; t = t.parentT) if (ReferenceEquals(t, p)) return true;
@@ -301,15 +261,11 @@ namespace UnityEngine
             list.Remove(this);
             list.Insert(Mathf.Clamp(index, 0, list.Count), this);
         }
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
         internal virtual void CopyGeometry(Transform src)
         {
             local = src.local;
-            localScale = src.localScale;
-            localRotation = src.localRotation;
         }
     }
 

@@ -22,12 +22,9 @@ namespace UnityEngine.Events
 
         public int GetPersistentEventCount() => persistent.Count;
         public string GetPersistentMethodName(int index) => persistent[index].method;
-        public Object GetPersistentTarget(int index) => persistent[index].target;
         /// <summary>The stand-in's way to add a saved call; argument null means the method takes none.</summary>
         public void AddPersistentCall(Object target, string methodName, object argument) =>
             persistent.Add(new PersistentCall { target = target, method = methodName, argument = argument });
-        /// <summary>Removes the listeners added from code; persistent calls stay.</summary>
-        public abstract void RemoveAllListeners();
 
         /// <summary>A method taking the saved argument, or the event's own, or nothing.</summary>
         protected void InvokePersistent(object eventArgument, bool hasEventArgument)
@@ -76,8 +73,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
-        public override void RemoveAllListeners() => listeners.Clear();
         public void Invoke()
         {
             InvokePersistent(null, false);
@@ -90,8 +85,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
-        public override void RemoveAllListeners() => listeners.Clear();
         public void Invoke(T0 arg0)
         {
             InvokePersistent(arg0, true);
@@ -107,22 +100,12 @@ namespace UnityEngine.EventSystems
 
     public enum EventTriggerType
     {
-        PointerEnter, PointerExit, PointerDown, PointerUp, PointerClick, Drag, Drop, Scroll, UpdateSelected,
-        Select, Deselect, Move, InitializePotentialDrag, BeginDrag, EndDrag, Submit, Cancel,
+        PointerClick,
     }
 
-    public class BaseEventData
-    {
-        public bool used { get; private set; }
-        public void Use() => used = true;
-    }
+    public class BaseEventData { }
 
-    public class PointerEventData : BaseEventData
-    {
-        public enum InputButton { Left, Right, Middle }
-        public Vector2 position { get; set; }
-        public InputButton button { get; set; }
-    }
+    public class PointerEventData : BaseEventData { }
 
     /// <summary>Callbacks per event type; the click dispatch runs the PointerClick entries.</summary>
     public class EventTrigger : MonoBehaviour

@@ -6,12 +6,10 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight }
     public enum TextClipping { Overflow, Clip }
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp }
-    public enum EventType { MouseDown, MouseUp, MouseMove, MouseDrag, KeyDown, KeyUp, ScrollWheel, Repaint, Layout, Used }
+    public enum FilterMode { Point, Bilinear }
+    public enum EventType { MouseDown, ScrollWheel, Repaint, Used }
 
     [Serializable]
     public class RectOffset
@@ -25,7 +23,6 @@ namespace UnityEngine
         public int horizontal => left + right;
         public int vertical => top + bottom;
         internal RectOffset Copy() => new RectOffset(left, right, top, bottom);
-        public override string ToString() => $"RectOffset (l:{left} r:{right} t:{top} b:{bottom})";
     }
 
     public class GUIStyleState
@@ -41,38 +38,25 @@ namespace UnityEngine
         /// <summary>A copy with its own states and offsets.</summary>
         public GUIStyle(GUIStyle other)
         {
-            name = other.name; fontSize = other.fontSize; fontStyle = other.fontStyle; alignment = other.alignment;
-            richText = other.richText; wordWrap = other.wordWrap; clipping = other.clipping; contentOffset = other.contentOffset;
-            fixedWidth = other.fixedWidth; fixedHeight = other.fixedHeight; stretchWidth = other.stretchWidth; stretchHeight = other.stretchHeight;
-            normal = other.normal.Copy(); hover = other.hover.Copy(); active = other.active.Copy(); focused = other.focused.Copy();
-            onNormal = other.onNormal.Copy(); onHover = other.onHover.Copy(); onActive = other.onActive.Copy(); onFocused = other.onFocused.Copy();
-            border = other.border.Copy(); margin = other.margin.Copy(); padding = other.padding.Copy(); overflow = other.overflow.Copy();
+            fontSize = other.fontSize; alignment = other.alignment;
+            richText = other.richText; wordWrap = other.wordWrap; clipping = other.clipping;
+            normal = other.normal.Copy(); hover = other.hover.Copy(); active = other.active.Copy();
+            onNormal = other.onNormal.Copy(); onHover = other.onHover.Copy(); onActive = other.onActive.Copy();
+            margin = other.margin.Copy(); padding = other.padding.Copy();
         }
-        public static GUIStyle none => new GUIStyle();
-        public string name { get; set; } = "";
         public int fontSize { get; set; }
-        public FontStyle fontStyle { get; set; }
         public TextAnchor alignment { get; set; }
         public bool richText { get; set; } = true;
         public bool wordWrap { get; set; }
         public TextClipping clipping { get; set; }
-        public Vector2 contentOffset { get; set; }
-        public float fixedWidth { get; set; }
-        public float fixedHeight { get; set; }
-        public bool stretchWidth { get; set; } = true;
-        public bool stretchHeight { get; set; }
         public GUIStyleState normal { get; set; } = new GUIStyleState();
         public GUIStyleState hover { get; set; } = new GUIStyleState();
         public GUIStyleState active { get; set; } = new GUIStyleState();
-        public GUIStyleState focused { get; set; } = new GUIStyleState();
         public GUIStyleState onNormal { get; set; } = new GUIStyleState();
         public GUIStyleState onHover { get; set; } = new GUIStyleState();
         public GUIStyleState onActive { get; set; } = new GUIStyleState();
-        public GUIStyleState onFocused { get; set; } = new GUIStyleState();
-        public RectOffset border { get; set; } = new RectOffset();
         public RectOffset margin { get; set; } = new RectOffset();
         public RectOffset padding { get; set; } = new RectOffset();
-        public RectOffset overflow { get; set; } = new RectOffset();
     }
 
     public class GUISkin : Object
@@ -84,7 +68,7 @@ namespace UnityEngine
         {
             var light = new Color(.9f, .9f, .9f);
             var s = new GUIStyle { alignment = anchor, wordWrap = wrap, padding = new RectOffset(pad, pad, pad, pad), margin = new RectOffset(4, 4, 4, 4) };
-            foreach (var state in new[] { s.normal, s.hover, s.active, s.focused, s.onNormal, s.onHover, s.onActive, s.onFocused }) state.textColor = light;
+            foreach (var state in new[] { s.normal, s.hover, s.active, s.onNormal, s.onHover, s.onActive }) state.textColor = light;
             s.hover.textColor = s.onHover.textColor = Color.white;
             return s;
         }
@@ -94,21 +78,12 @@ namespace UnityEngine
     {
         public static readonly GUIContent none = new GUIContent("");
         public string text { get; set; } = "";
-        public string tooltip { get; set; } = "";
-        public Texture image { get; set; }
-        public GUIContent() { }
         public GUIContent(string text) { this.text = text; }
-        public GUIContent(string text, string tooltip) { this.text = text; this.tooltip = tooltip; }
-        public GUIContent(Texture image) { this.image = image; }
-        public GUIContent(GUIContent src) { text = src.text; tooltip = src.tooltip; image = src.image; }
     }
 
     public class Texture : Object
     {
-        public virtual int width => 0;
-        public virtual int height => 0;
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get; set; }
     }
 
     public class Texture2D : Texture
@@ -116,14 +91,10 @@ namespace UnityEngine
         readonly int w, h;
         readonly Color[] pixels;
         public Texture2D(int width, int height) { w = width; h = height; pixels = new Color[width * height]; }
-        public override int width => w;
-        public override int height => h;
         /// <summary>Row 0 is the bottom row.</summary>
         public void SetPixel(int x, int y, Color color) { if (x >= 0 && x < w && y >= 0 && y < h) pixels[y * w + x] = color; }
-        public Color GetPixel(int x, int y) => pixels[Mathf.Clamp(y, 0, h - 1) * w + Mathf.Clamp(x, 0, w - 1)];
-        public void SetPixels(Color[] colors) => Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length));
         public Color[] GetPixels() => (Color[])pixels.Clone();
-        /// <summary>Nothing is uploaded anywhere; the pixels are already what GetPixel reads.</summary>
+        /// <summary>Nothing is uploaded anywhere; the pixels are already what GetPixels reads.</summary>
         public void Apply() { }
     }
 
@@ -136,9 +107,6 @@ namespace UnityEngine
         public static Event current { get; internal set; }
         public EventType type { get; set; } = EventType.Repaint;
         public int button { get; set; }
-        public KeyCode keyCode { get; set; }
-        /// <summary>The pointer in the current GUI space (matrix and scroll offset undone).</summary>
-        public Vector2 mousePosition => IMGUI.PointerGui() - IMGUI.offset;
         public void Use() => type = EventType.Used;
     }
 
@@ -147,25 +115,13 @@ namespace UnityEngine
         static GUISkin defaultSkin, current;
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
         public static GUISkin skin { get => current ?? (current = defaultSkin ?? (defaultSkin = new GUISkin())); set => current = value; }
-        public static Color color { get; set; } = Color.white;
-        public static Color backgroundColor { get; set; } = Color.white;
-        public static Color contentColor { get; set; } = Color.white;
         public static bool enabled { get; set; } = true;
-        public static int depth { get; set; }
 
-        public static void Box(Rect position, string text) => Box(position, new GUIContent(text), skin.box);
-        public static void Box(Rect position, GUIContent content) => Box(position, content, skin.box);
-        public static void Box(Rect position, string text, GUIStyle style) => Box(position, new GUIContent(text), style);
         public static void Box(Rect position, GUIContent content, GUIStyle style) => IMGUI.Record("box", position, content?.text, out _);
 
-        public static void Label(Rect position, string text) => Label(position, new GUIContent(text), skin.label);
-        public static void Label(Rect position, GUIContent content) => Label(position, content, skin.label);
         public static void Label(Rect position, string text, GUIStyle style) => Label(position, new GUIContent(text), style);
         public static void Label(Rect position, GUIContent content, GUIStyle style) => IMGUI.Record("label", position, content?.text, out _);
 
-        public static bool Button(Rect position, string text) => Button(position, new GUIContent(text), skin.button);
-        public static bool Button(Rect position, GUIContent content) => Button(position, content, skin.button);
-        public static bool Button(Rect position, string text, GUIStyle style) => Button(position, new GUIContent(text), style);
         /// <summary>True when the left button went down this frame with the pointer inside.</summary>
         public static bool Button(Rect position, GUIContent content, GUIStyle style)
         {
@@ -184,8 +140,6 @@ namespace UnityEngine
                 IMGUI.lines[IMGUI.lines.Count - 1] += " grey";
         }
 
-        public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect) =>
-            BeginScrollView(position, scrollPosition, viewRect, false, false);
         /// <summary>Contents are offset by position - scroll and clipped to position; the wheel scrolls 20 px a notch.</summary>
         public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect, bool alwaysShowHorizontal, bool alwaysShowVertical) =>
             IMGUI.BeginScroll(position, scrollPosition, viewRect);
@@ -213,9 +167,7 @@ namespace UnityEngine
         internal static void BeginBehaviour()
         {
             GUI.matrix = Matrix4x4.identity;
-            GUI.color = GUI.backgroundColor = GUI.contentColor = Color.white;
             GUI.enabled = true;
-            GUI.depth = 0;
             offset = Vector2.zero;
             clip = null;
             scrolls.Clear();

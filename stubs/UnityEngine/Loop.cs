@@ -83,9 +83,6 @@ namespace UnityEngine
         public static int frameCount { get; private set; }
         public static float time => frameCount / 60f;
         public static float unscaledTime => time;
-        public static float realtimeSinceStartup => time;
-        public static float deltaTime => 1f / 60f;
-        public static float unscaledDeltaTime => deltaTime;
         internal static void Advance() => frameCount++;
     }
 
@@ -105,13 +102,7 @@ namespace UnityEngine
         public static Vector2 mouseScrollDelta => new Vector2(0, wheel);
         public static bool GetKeyDown(KeyCode key) =>
             keys.Contains(key) || key >= KeyCode.Mouse0 && key <= KeyCode.Mouse2 && mouse[key - KeyCode.Mouse0];
-        public static bool GetKey(KeyCode key) => GetKeyDown(key);
-        public static bool GetKeyUp(KeyCode key) => false;
         public static bool GetMouseButtonDown(int button) => button >= 0 && button < 3 && mouse[button];
-        public static bool GetMouseButton(int button) => GetMouseButtonDown(button);
-        public static bool GetMouseButtonUp(int button) => false;
-        public static bool anyKeyDown => keys.Count > 0 || mouse.Any(m => m);
-        public static bool anyKey => anyKeyDown;
 
         internal static void BeginFrame()
         {
@@ -133,12 +124,11 @@ namespace UnityEngine
         public static int height => 1080;
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
+    public enum CursorLockMode { None, Locked }
 
     public static class Cursor
     {
         public static CursorLockMode lockState { get; set; }
-        public static bool visible { get; set; } = true;
     }
 
     public static class Application
@@ -148,36 +138,25 @@ namespace UnityEngine
     }
 
     /// <summary>No camera renders here; canvases are screen overlays and worldCamera is null.</summary>
-    public sealed class Camera : Behaviour
-    {
-        public static Camera main => null;
-    }
+    public sealed class Camera : Behaviour { }
 
     /// <summary>Writes to standard output as the loader's console shows the engine's log.</summary>
     public static class Debug
     {
-        public static void Log(object message) => Write("Info", message);
         public static void LogWarning(object message) => Write("Warning", message);
-        public static void LogError(object message) => Write("Error", message);
         public static void LogException(Exception e) => Write("Error", e);
         static void Write(string level, object message) => Console.WriteLine($"[{level,-7}: Unity Log] {message}");
     }
 
     public enum KeyCode
     {
-        None, Backspace, Delete, Tab, Clear, Return, Pause, Escape, Space,
-        Keypad0, Keypad1, Keypad2, Keypad3, Keypad4, Keypad5, Keypad6, Keypad7, Keypad8, Keypad9,
-        KeypadPeriod, KeypadDivide, KeypadMultiply, KeypadMinus, KeypadPlus, KeypadEnter, KeypadEquals,
+        None, Backspace, Delete, Tab, Return, Escape, Space,
         UpArrow, DownArrow, RightArrow, LeftArrow, Insert, Home, End, PageUp, PageDown,
-        F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12, F13, F14, F15,
+        F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
         Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        Exclaim, DoubleQuote, Hash, Dollar, Ampersand, Quote, LeftParen, RightParen, Asterisk, Plus, Comma,
-        Minus, Period, Slash, Colon, Semicolon, Less, Equals, Greater, Question, At,
-        LeftBracket, Backslash, RightBracket, Caret, Underscore, BackQuote,
         A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Numlock, CapsLock, ScrollLock, RightShift, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt,
-        LeftCommand, RightCommand, LeftWindows, RightWindows, AltGr, Help, Print, SysReq, Break, Menu,
-        Mouse0, Mouse1, Mouse2, Mouse3, Mouse4, Mouse5, Mouse6,
+        RightShift, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt,
+        Mouse0, Mouse1, Mouse2,
     }
 }
 
@@ -187,9 +166,6 @@ namespace UnityEngine.SceneManagement
     {
         internal Scene(int buildIndex) { this.buildIndex = buildIndex; }
         public int buildIndex { get; }
-        public string name => "Scene " + buildIndex;
-        public bool isLoaded => true;
-        public bool IsValid() => true;
     }
 
     /// <summary>Scenes are only a build index here: loading one unloads no object.</summary>

@@ -110,17 +110,15 @@ namespace UnityEngine
         }
     }
 
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum RenderMode { ScreenSpaceOverlay, WorldSpace }
 
     public sealed class Canvas : Behaviour
     {
         public RenderMode renderMode { get; set; }
         public int sortingOrder { get; set; }
-        public bool overrideSorting { get; set; }
         public Camera worldCamera { get; set; }
         internal override bool WantsRect => true;
         internal bool IsRoot { get { for (var t = transform.parentT; t is object; t = t.parentT) if (t.gameObject.GetComponent<Canvas>() != null) return false; return true; } }
-        public bool isRootCanvas => IsRoot;
         /// <summary>The outermost canvas this one is in (itself when it is a root).</summary>
         public Canvas rootCanvas
         {
@@ -146,12 +144,6 @@ namespace UnityEngine
             worldPoint = new Vector3(screenPoint.x, screenPoint.y, rect.position.z);
             return true;
         }
-        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
-        {
-            localPoint = screenPoint - (Vector2)rect.position;
-            return true;
-        }
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) => rect.ScreenRect.Contains(screenPoint);
         public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam) => rect.ScreenRect.Contains(screenPoint);
     }
 
@@ -197,7 +189,7 @@ namespace UnityEngine
                         if (!trigger.enabled) continue;
                         var entries = trigger.triggers.Where(e => e.eventID == EventTriggerType.PointerClick).ToList();
                         if (entries.Count == 0) continue;
-                        var data = new PointerEventData { position = point, button = PointerEventData.InputButton.Left };
+                        var data = new PointerEventData();
                         foreach (var entry in entries) entry.callback?.Invoke(data);
                         return;
                     }
@@ -250,7 +242,6 @@ namespace UnityEngine.UI
         public virtual Color color { get; set; } = Color.white;
         public bool raycastTarget { get; set; } = true;
         public RectTransform rectTransform => transform as RectTransform;
-        public Canvas canvas => GetComponentInParent<Canvas>();
         internal override bool WantsRect => true;
     }
 
@@ -261,7 +252,6 @@ namespace UnityEngine.UI
     public class Selectable : UIBehaviour
     {
         public bool interactable { get; set; } = true;
-        public Graphic targetGraphic { get; set; }
     }
 
     public class Button : Selectable
@@ -286,9 +276,7 @@ namespace UnityEngine.UI
     {
         public float spacing { get; set; }
         public bool childForceExpandWidth { get; set; } = true;
-        public bool childForceExpandHeight { get; set; } = true;
         public bool childControlWidth { get; set; }
-        public bool childControlHeight { get; set; }
     }
 
     /// <summary>
@@ -326,7 +314,7 @@ namespace UnityEngine.UI
     /// <summary>PreferredSize sizes the object to what its layout group lays out.</summary>
     public class ContentSizeFitter : UIBehaviour
     {
-        public enum FitMode { Unconstrained, MinSize, PreferredSize }
+        public enum FitMode { Unconstrained, PreferredSize }
         public FitMode horizontalFit { get; set; }
         public FitMode verticalFit { get; set; }
         internal override bool WantsRect => true;
@@ -340,10 +328,9 @@ namespace UnityEngine.UI
         }
     }
 
-    /// <summary>Layout runs every frame anyway; a forced rebuild runs it now.</summary>
+    /// <summary>Layout runs every frame anyway.</summary>
     public static class LayoutRebuilder
     {
         public static void MarkLayoutForRebuild(RectTransform rect) { }
-        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) => UISystem.Layout();
     }
 }
