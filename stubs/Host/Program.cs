@@ -130,11 +130,13 @@ internal static class Program
         var entry = table[words[0].ToLowerInvariant()] as object[];
         if (complete)
         {
-            string last = typed.EndsWith(" \t") ? "" : words[^1];
-            string[] offered = words.Length == 1 && !typed.EndsWith(" \t")
+            // After a space the word to complete is a new, empty one.
+            bool fresh = typed.EndsWith(" \t");
+            string last = fresh ? "" : words[^1];
+            string[] offered = words.Length == 1 && !fresh
                 ? table.Keys.Cast<string>().ToArray()
                 : (entry?[CompleteIndex] as Func<string[], int, string[]>)?.Invoke(
-                      words.Skip(1).ToArray(), typed.EndsWith(" \t") ? words.Length - 1 : words.Length - 2) ?? Array.Empty<string>();
+                      words.Skip(1).ToArray(), fresh ? words.Length - 1 : words.Length - 2) ?? Array.Empty<string>();
             Console.WriteLine("completions: " + string.Join(" ", offered.Where(o => o.StartsWith(last, StringComparison.OrdinalIgnoreCase))));
             return;
         }

@@ -42,6 +42,8 @@ internal static class IconBar
     private const int WorldScene = 2;
 
     private static ClickBlocker? _blocker;
+    /// <summary>The game's IsMouseButton0Down setter, found once by Patch for the input postfix.</summary>
+    private static System.Reflection.MethodInfo? _setMouse0Down;
     private static readonly Dictionary<string, Texture2D> Pictures = new Dictionary<string, Texture2D>();
     private static GUIStyle? _boxStyle, _panelStyle, _tipStyle;
 
@@ -62,8 +64,7 @@ internal static class IconBar
         // caller's next Update sees it whichever OnGUI (this mod's or the host's) runs first.
         var current = Event.current;
         if (current == null || current.type != EventType.MouseDown || (current.button != 0 && current.button != 1)) return Click.None;
-        if (!(Table(RectsKey)[id] is float[] at) || Time.frameCount - (int)at[4] > 2) return Click.None;
-        if (!ClickBlocker.MouseIn(new Rect(at[0], at[1], at[2], at[3]))) return Click.None;
+        if (!PointerOn(Table(RectsKey)[id])) return Click.None;
         return current.button == 0 ? Click.Left : Click.Right;
     }
 
@@ -77,7 +78,7 @@ internal static class IconBar
         bool shown = SceneManager.GetActiveScene().buildIndex == WorldScene && icons.Count > 0;
         if (!shown)
         {
-            Blocker().Update(false, default);
+            _blocker?.Update(false, default);
             AppDomain.CurrentDomain.SetData(AreaKey, null);
             return;
         }
@@ -144,7 +145,8 @@ internal static class IconBar
         try
         {
             var update = AccessTools.Method(typeof(InputManager), "Update");
-            if (update == null) return;
+            _setMouse0Down = AccessTools.PropertySetter(typeof(InputManager), "IsMouseButton0Down");
+            if (update == null || _setMouse0Down == null) return;
             new Harmony(HarmonyId).Patch(update, postfix: new HarmonyMethod(typeof(IconBar), nameof(AfterInput)));
         }
         catch (Exception) { }
@@ -153,10 +155,12 @@ internal static class IconBar
     /// <summary>Clears the game's click while the pointer is over the bar, as InputPatch does for a panel.</summary>
     private static void AfterInput(InputManager __instance)
     {
-        if (AppDomain.CurrentDomain.GetData(AreaKey) is not float[] area || Time.frameCount - (int)area[4] > 2) return;
-        if (ClickBlocker.MouseIn(new Rect(area[0], area[1], area[2], area[3])))
-            AccessTools.PropertySetter(typeof(InputManager), "IsMouseButton0Down")?.Invoke(__instance, new object[] { false });
+        if (PointerOn(AppDomain.CurrentDomain.GetData(AreaKey))) _setMouse0Down!.Invoke(__instance, new object[] { false });
     }
+
+    /// <summary>Whether the pointer is in a stored screen rectangle (x, y, width, height, frame) drawn in the last two frames.</summary>
+    private static bool PointerOn(object? stored) =>
+        stored is float[] at && Time.frameCount - (int)at[4] <= 2 && ClickBlocker.MouseIn(new Rect(at[0], at[1], at[2], at[3]));
 
     private static ClickBlocker Blocker() { return _blocker ??= new ClickBlocker("PeldaDex IconBar ClickBlocker"); }
 
