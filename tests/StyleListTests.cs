@@ -135,6 +135,20 @@ public class StyleListRuleTests
     }
 
     [Fact]
+    public void ScrollThumb_StaysOnTheTrackWithFewerRowsThanShownOrNone()
+    {
+        foreach (int count in new[] { 3, 0 })
+        {
+            var panel = new GameObject("Panel", typeof(RectTransform));
+            var rows = Enumerable.Range(0, count).Select(i => new GameObject("Row " + i)).ToList();
+            StyleListScroll.Add(panel, null, rows, 9);
+            var thumb = (RectTransform)panel.transform.Find("OutfitSlots Scroll Track/OutfitSlots Scroll Thumb");
+            Assert.Equal((0f, 1f), (thumb.anchorMin.y, thumb.anchorMax.y));
+            UnityEngine.Object.DestroyImmediate(panel);
+        }
+    }
+
+    [Fact]
     public void FitNumber_ScalesFromTheSizeTheNumberFirstHad()
     {
         int total = Slots.Total;

@@ -141,9 +141,10 @@ namespace OutfitSlots
             }
             if (_thumb != null)
             {
-                float count = _rows.Count;
+                float count = Mathf.Max(_rows.Count, _shown);
                 // The anchors are fractions of the list. With 30 rows, 9 shown and first at 21,
-                // the thumb spans 0 to 0.3 of the track, measured from the bottom.
+                // the thumb spans 0 to 0.3 of the track, measured from the bottom. A list of no
+                // more rows than are shown fills the whole track.
                 _thumb.anchorMin = new Vector2(0f, 1f - (first + _shown) / count);
                 _thumb.anchorMax = new Vector2(1f, 1f - first / count);
                 // Zero offsets make the thumb fill exactly the area between its anchors.
