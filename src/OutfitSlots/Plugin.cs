@@ -15,7 +15,7 @@ using UnityEngine;
 
 namespace OutfitSlots
 {
-    [BepInPlugin("cylatec.ontogether.outfitslots", "Outfit Slots", "0.2.0")]
+    [BepInPlugin(PluginGuid, PluginName, PluginVersion)]
     // Load after BlueSage QoL, whose avatar styles do what this mod does - if both are on, this
     // one stands down.
     [BepInDependency("com.bluesage.ontogether.qoltweaks.beta", BepInDependency.DependencyFlags.SoftDependency)]
