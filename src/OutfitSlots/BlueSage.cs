@@ -77,7 +77,7 @@ namespace OutfitSlots
                 // The false argument and SaveOnConfigSet = false mean that Bind adds any missing
                 // entries in memory only, so the other mod's file is never rewritten.
                 var file = new ConfigFile(StylesFile, false) { SaveOnConfigSet = false };
-                for (int slot = 3; slot < Total; slot++)
+                for (int slot = Slots.GameSlots; slot < Total; slot++)
                 {
                     string section = "Style " + (slot + 1);
 

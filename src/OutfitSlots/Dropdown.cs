@@ -220,7 +220,7 @@ internal static class Dropdown
     {
         // Copying needs exactly the game's three rows, with all three texts and the highlights of
         // rows two and three present. Row one's highlight matters only for scrolling.
-        if (texts.Count != 3 || bgs.Count != 3 || texts[0] == null || texts[1] == null || texts[2] == null || bgs[1] == null || bgs[2] == null)
+        if (texts.Count != Slots.GameSlots || bgs.Count != Slots.GameSlots || texts[0] == null || texts[1] == null || texts[2] == null || bgs[1] == null || bgs[2] == null)
         {
             Plugin.Log.LogWarning(
                 $"The outfit screen's style list has {texts.Count} rows, not the 3 this mod expects, " +
@@ -264,7 +264,7 @@ internal static class Dropdown
         var newTexts = new List<TextMeshProUGUI>();
         var newBgs = new List<GameObject>();
         var newRows = new List<GameObject>();
-        for (var slot = 3; slot < Slots.Total; slot++)
+        for (var slot = Slots.GameSlots; slot < Slots.Total; slot++)
         {
             // Passing false keeps the row's local position, rotation and scale under the same
             // parent.
@@ -303,7 +303,7 @@ internal static class Dropdown
         // The added height is one step per visible row beyond the game's three. With 12 slots and
         // a 40-pixel step, shown is 9 and the list grows by 40 × 6 = 240.
         var shown = Mathf.Min(Slots.Total, MostRows);
-        var amount = Mathf.Abs(step.y) * (shown - 3);
+        var amount = Mathf.Abs(step.y) * (shown - Slots.GameSlots);
         var panelObject = PanelField(screen);
         var growth = Grow(panelObject, parent, amount);
 

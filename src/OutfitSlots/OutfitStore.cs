@@ -27,12 +27,12 @@ namespace OutfitSlots
         /// With FirstSlot, this covers zero-based game slots 3 to 29, which the file and messages
         /// show as 4 to 30.
         /// </summary>
-        private const int Count = 27;
+        private const int Count = Slots.Most - FirstSlot;
         /// <summary>
         /// Every accessor subtracts this, so any slot below 3 or above 29 throws
         /// IndexOutOfRangeException.
         /// </summary>
-        private const int FirstSlot = 3;
+        private const int FirstSlot = Slots.GameSlots;
 
         /// <summary>
         /// Zero-based in memory and one-based in the file; Load clamps it to 0 through 29.

@@ -199,11 +199,11 @@ namespace OutfitSlots
             int rows = Mathf.Min(Slots.Total, MostRows);
             float listHeight = rows * RowHeight + (rows - 1) * Gap;
 
-            float height = Pad + HeaderHeight + 3f + listHeight + Gap + StatusHeight + Pad;
+            float height = Pad + HeaderHeight + Gap + listHeight + Gap + StatusHeight + Pad;
             Rect window = PanelStack.Place(PanelId, 60, new Vector2(Width, height));
 
             // Where the panel is on the screen, for the click blocker.
-            float toScreen = Screen.height / 1080f;       // an OnGUI pixel, in screen pixels
+            float toScreen = Screen.height / PanelStack.VirtualHeight;  // an OnGUI pixel, in screen pixels
             _screenRect = new Rect(window.x * toScreen, window.y * toScreen,
                                    window.width * toScreen, window.height * toScreen);
             // UpdateMouseOver compares this frame number against the current one.
@@ -218,7 +218,7 @@ namespace OutfitSlots
             // right.
             GUI.Label(new Rect(x, y, width, HeaderHeight), "<b>OUTFIT SLOTS</b>", _titleStyle);
             GUI.Label(new Rect(x, y, width, HeaderHeight), S.ToggleKey.Value + " to close", _keyStyle);
-            y += HeaderHeight + 3f;
+            y += HeaderHeight + Gap;
 
             Rect list = new Rect(x, y, width, listHeight);
             if (Slots.Active) DrawList(list);

@@ -24,13 +24,13 @@ namespace OutfitSlots
             // The default of 30 is the most Slots allows. AcceptableValueRange keeps the value
             // within 4 to 30, and Slots.SetTotal applies the same bounds on its own, so a 2 still
             // becomes 4.
-            SlotCount = config.Bind("Slots", "Count", 30,
+            SlotCount = config.Bind("Slots", "Count", Slots.Most,
                 new ConfigDescription(
                     "How many outfit slots you have in all, from 4 to 30. The game's"
                     + " own 3 are counted, so 9 means slots 1-9. Restart the game after"
                     + " changing it. If you lower it, the outfits in the slots above it"
                     + " stay in OutfitSlots.json and are back when you raise it again.",
-                    new AcceptableValueRange<int>(4, 30)));
+                    new AcceptableValueRange<int>(Slots.GameSlots + 1, Slots.Most)));
             ToggleKey = config.Bind("Keys", "ToggleKey", KeyCode.F2,
                 "Opens and closes the quick-swap window.");
             CloseAfterSwap = config.Bind("Display", "CloseAfterSwap", false,
