@@ -173,10 +173,10 @@ internal static class Dropdown
         if (Mathf.Abs(move) < .5f || rect.parent is not RectTransform parent) return;
 
         // The shifted screen point is turned back into a world position in the parent's plane.
-        var axis = RectTransformUtility.WorldToScreenPoint(camera, rect.position);
+        var pivot = RectTransformUtility.WorldToScreenPoint(camera, rect.position);
         // Shifting the pivot's screen point by move translates every corner by the same vertical
         // amount. If the conversion fails, the popup stays where it was.
-        if (RectTransformUtility.ScreenPointToWorldPointInRectangle(parent, axis + new Vector2(0f, move), camera, out var world))
+        if (RectTransformUtility.ScreenPointToWorldPointInRectangle(parent, pivot + new Vector2(0f, move), camera, out var world))
             rect.position = world;
     }
 

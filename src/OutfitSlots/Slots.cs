@@ -158,13 +158,13 @@ namespace OutfitSlots
             // GameSlot is read before anything changes, so the remembered game slot is brought up
             // to date while SelectedStyleIndex still holds the real value.
             int game = GameSlot(zip);
-            // old means an extra slot is on, and wide means the name list has more than three
+            // extraOn means an extra slot is on, and wide means the name list has more than three
             // entries.
-            bool old = zip.SelectedStyleIndex >= GameSlots;
+            bool extraOn = zip.SelectedStyleIndex >= GameSlots;
             bool wide = zip.StyleNames != null && zip.StyleNames.Count > GameSlots;
             // When there is nothing to narrow, the method returns null, and Restore then does
             // nothing.
-            if (!old && !wide)
+            if (!extraOn && !wide)
             {
                 return null;
             }
@@ -172,7 +172,7 @@ namespace OutfitSlots
             // mod had.
             var saved = new Saved { Zip = zip, Selected = zip.SelectedStyleIndex,
                                     Names = zip.StyleNames };
-            if (old)
+            if (extraOn)
             {
                 zip.SelectedStyleIndex = game;
             }
