@@ -81,8 +81,8 @@ namespace OutfitSlots
                 {
                     string section = "Style " + (slot + 1);
 
-                    string name = file.Bind(section, "Name", "", (ConfigDescription)null).Value ?? "";
-                    string payload = file.Bind(section, "Payload", "", (ConfigDescription)null).Value ?? "";
+                    string name = file.Bind(section, "Name", "").Value ?? "";
+                    string payload = file.Bind(section, "Payload", "").Value ?? "";
                     CustomizationDataIDs3 outfit = ParsePayload(payload);
                     // The warning appears only when the payload was non-blank but didn't parse; a
                     // blank payload gives an empty slot silently.

@@ -4,7 +4,6 @@
  * outside; whether the active scene is the world scene; and whether a controller's customization
  * panel is active.
  */
-using BepInEx.Configuration;
 using HarmonyLib;
 using UnityEngine;
 using UnityEngine.SceneManagement;

@@ -11,8 +11,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using BepInEx;
-using BepInEx.Bootstrap;
-using BepInEx.Configuration;
 using Newtonsoft.Json;
 
 namespace OutfitSlots

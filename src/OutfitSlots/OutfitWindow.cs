@@ -183,10 +183,9 @@ namespace OutfitSlots
             // Styles are built on the first draw, because GUI.skin can only be used inside OnGUI.
             if (_boxStyle == null) MakeStyles();
 
-            float uiScale;
             // The matrix returned by Begin is restored in finally, so an exception can't leave the
             // GUI scaled.
-            Matrix4x4 saved = PanelStack.Begin(out uiScale);
+            Matrix4x4 saved = PanelStack.Begin(out _);
             try { DrawWindow(); }
             catch (Exception e) when (!(e is ExitGUIException)) { Plugin.Log.LogError(e); }
             finally { PanelStack.End(saved); }
