@@ -6,7 +6,7 @@ using Xunit;
 
 namespace OutfitSlots.Tests;
 
-/// <summary>Jobs 2 and 3: standing down while the other mod's style slots are on, and importing them.</summary>
+/// <summary>Standing down while the other mod's style slots are on, and importing them.</summary>
 public class BlueSageTests
 {
     internal const string Settings = "com.bluesage.ontogether.qoltweaks.beta.cfg";

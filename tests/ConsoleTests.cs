@@ -5,7 +5,7 @@ using Xunit;
 
 namespace OutfitSlots.Tests;
 
-/// <summary>Job 9: the outfit command in the shared console.</summary>
+/// <summary>The outfit command in the shared console.</summary>
 public class ConsoleTests
 {
     private const string Off = "! Outfit Slots is off (BlueSage QoL's own style slots are on, or the game changed).";

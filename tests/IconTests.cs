@@ -3,7 +3,7 @@ using Xunit;
 
 namespace OutfitSlots.Tests;
 
-/// <summary>Job 8: the mod's icon in the shared bar at the bottom-right.</summary>
+/// <summary>The mod's icon in the shared bar at the bottom-right.</summary>
 public class IconTests
 {
     private const string OnIcon = "rclick 1890 1050";

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace OutfitSlots.Tests;
 
-/// <summary>Job 5: an extra slot worn survives the game's saves and a restart, the save keeping three slots.</summary>
+/// <summary>An extra slot worn survives the game's saves and a restart, the save keeping three slots.</summary>
 public class SaveTests
 {
     /// <summary>Row 7 of the quick-swap window that F2 opens.</summary>

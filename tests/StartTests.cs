@@ -5,7 +5,7 @@ using Xunit;
 
 namespace OutfitSlots.Tests;
 
-/// <summary>Job 1: the start - settings file, store file, the loaded message, and what it reports.</summary>
+/// <summary>The start - settings file, store file, the loaded message, and what it reports.</summary>
 public class StartTests
 {
     [Fact]

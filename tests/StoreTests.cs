@@ -8,7 +8,7 @@ using Xunit;
 
 namespace OutfitSlots.Tests;
 
-/// <summary>Job 4: OutfitSlots.json read back at start, and the files it can't use.</summary>
+/// <summary>OutfitSlots.json read back at start, and the files it can't use.</summary>
 public class StoreTests
 {
     [Fact]

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace OutfitSlots.Tests;
 
-/// <summary>Job 6: the outfit screen's style list, grown to Count rows, from the host.</summary>
+/// <summary>The outfit screen's style list, grown to Count rows, from the host.</summary>
 public class StyleListTests
 {
     private const string Cfg = "cylatec.ontogether.outfitslots.cfg";
@@ -94,7 +94,7 @@ public class StyleListTests
         Printed.Items(part).Single(i => i.Kind == "ui text" && i.W == 360 && i.H == 60);
 }
 
-/// <summary>Job 6's rules that need no start: the fallback rows and the style number's size.</summary>
+/// <summary>The style list's rules that need no start: the fallback rows and the style number's size.</summary>
 [Collection("InProcess")]
 public class StyleListRuleTests
 {

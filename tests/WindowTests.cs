@@ -6,7 +6,7 @@ using Xunit;
 
 namespace OutfitSlots.Tests;
 
-/// <summary>Job 7: the quick-swap window, from the host (1920x1080: the panel at the right, rows 31 apart).</summary>
+/// <summary>The quick-swap window, from the host (1920x1080: the panel at the right, rows 31 apart).</summary>
 public class WindowTests
 {
     private const string Title = "\"<b>OUTFIT SLOTS</b>\"";
